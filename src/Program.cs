@@ -68,7 +68,7 @@ namespace CleanInfs
                 {
                     File.Delete(s);
                     string file2Delete = Path.GetFileNameWithoutExtension(s);
-                    string pnfPath = String.Format("{0}\\{1}.PNF", owmPath, file2Delete);
+                    string pnfPath = Path.Combine(owmPath, file2Delete + ".PNF");
                     if (File.Exists(pnfPath))
                         File.Delete(pnfPath);
                 }
