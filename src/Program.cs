@@ -32,10 +32,10 @@ namespace CleanInfs
         private static void CleanInfs(string srchString, bool bIgnoreCase) {
             bool bFound = false;
             StreamReader file = null;
-            string owmPath = @"C:\Windows\Inf";
+            string infPath = @"C:\Windows\Inf";
             string line = String.Empty;
 
-            foreach (string s in Directory.GetFiles(owmPath))
+            foreach (string s in Directory.GetFiles(infPath))
             {
                 bFound = false;
                 if (String.Compare(Path.GetExtension(s), ".inf", true) == 0)
@@ -68,7 +68,7 @@ namespace CleanInfs
                 {
                     File.Delete(s);
                     string file2Delete = Path.GetFileNameWithoutExtension(s);
-                    string pnfPath = Path.Combine(owmPath, file2Delete + ".PNF");
+                    string pnfPath = Path.Combine(infPath, file2Delete + ".PNF");
                     if (File.Exists(pnfPath))
                         File.Delete(pnfPath);
                 }
